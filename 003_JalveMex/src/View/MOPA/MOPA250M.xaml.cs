@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using JalveMex.Common.APSla;
+namespace JalveMex.View.MOPA
+{
+    /// <summary>
+    /// MOPA250M.xaml 的交互逻辑
+    /// </summary>
+    public partial class MOPA250M : UserControl
+    {
+        /// <summary>
+        /// Only builds the panel, which holds four LD checkboxes with no handlers.
+        /// </summary>
+        public MOPA250M()
+        {
+            InitializeComponent();
+        }
+    }
+}
