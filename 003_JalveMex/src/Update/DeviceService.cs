@@ -8,7 +8,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using log4net;
 using log4net.Config;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using JalveMex.Model;
 using JalveMex.Modbus;
 using JalveMex.View;

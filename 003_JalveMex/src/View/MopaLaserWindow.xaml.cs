@@ -1,5 +1,4 @@
 using LiveCharts;
-using LiveCharts.Defaults;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,7 +6,7 @@ using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
 using JalveMex.Common;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using JalveMex.Modbus;
 using System.Windows.Markup;
 using DeviceManagerment;

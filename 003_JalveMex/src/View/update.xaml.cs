@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using JalveMex.Update;
 using System.IO;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using System.Threading;
 using JalveMex.Modbus;
 using GalaSoft.MvvmLight.Messaging;
@@ -136,7 +136,7 @@ namespace JalveMex.View
             // 显示进度条
             this.progressBar.Value = 0;
             this.tb_message.Clear();
-            if (CoolMainContent.eModbusType == EModbusType.Serial485)
+            if (CoolMainContent.eModbusType == eModbusType.RTU)
             {
                 // Over RS-485 the shared Modbus connection is closed first and given a second to
                 // release the port, so the update service can open it.

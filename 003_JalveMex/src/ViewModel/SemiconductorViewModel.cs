@@ -9,7 +9,7 @@ using System.Threading;
 using JalveMex.Modbus;
 using System.Diagnostics;
 using System.Collections.Generic;
-using CoolMainContent = JalveMex.Common.APSla.CoolMainContent;
+using static JalveMex.Common.APSla;
 
 namespace JalveMex.ViewModel
 {
@@ -303,7 +303,7 @@ namespace JalveMex.ViewModel
             queueThread.IsBackground = true;
             queueThread.Start();
 
-            if (CoolMainContent.eModbusType == CoolMainContent.eConnectType.Seriak)
+            if (CoolMainContent.eModbusType == eModbusType.RTU)
             {
                 ConnectType = CoolMainContent.ComName;
             }

@@ -12,7 +12,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using JalveMex.Model;
 
 namespace JalveMex.ViewModel
@@ -995,7 +995,7 @@ namespace JalveMex.ViewModel
                         Thread.Sleep(500);
                         return "";
                     }
-                case PowerDeviceType.THORLABS_PM100D:
+                case PowerDeviceType.THORLABS:
                     {
                         Thread.Sleep(7000);
                         double d = Math.Round(THORLABS_PM100D.getInstance().ReadPower(), 2);

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using JalveMex.Common;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using JalveMex.Modbus;
 
 namespace JalveMex.ViewModel
@@ -169,7 +169,7 @@ namespace JalveMex.ViewModel
             queueThread.IsBackground = true;    //设置为后台线程
             queueThread.Start();
 
-            if(CoolMainContent.eModbusType == eModbusConnectMode.Serial)
+            if(CoolMainContent.eModbusType == eModbusType.RTU)
             {
                 ConnectType = CoolMainContent.ComName;
                 bUpdatePageVisibility = true;

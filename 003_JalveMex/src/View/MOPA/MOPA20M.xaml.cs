@@ -1,8 +1,7 @@
 using Fluent;
 using System.Windows;
 using System.Windows.Controls;
-using JalveMex.Common.APSla;
-using JalveMex.View.AppSpecified;
+using static JalveMex.Common.APSla;
 
 namespace JalveMex.View.MOPA
 {

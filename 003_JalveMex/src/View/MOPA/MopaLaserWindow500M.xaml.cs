@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using JalveMex.Common;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using JalveMex.ViewModel;
 using JalveMex.Modbus;
 using System.Threading;
@@ -14,10 +14,8 @@ using System.Windows.Media.Animation;
 using System.ComponentModel;
 using System.Windows.Threading;
 using log4net;
-using TsiTcp;
 using JalveMex.Helper;
 using PelviBex.Mes;
-using PelviBex.Mes.TQMes.PublicClass;
 using JalveMex.Model;
 
 namespace JalveMex.View.MOPA

@@ -1,7 +1,7 @@
 using Fluent;
 using System.Windows;
 using System.Windows.Controls;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 namespace JalveMex.View.Semiconductor
 {
     /// <summary>

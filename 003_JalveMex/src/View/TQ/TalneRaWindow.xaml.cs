@@ -6,13 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using JalveMex.Common.APSla;
-using JalveMex.Common.TQ.TQ200W;
-using JalveMex.Common.TQ.TQ20X;
-using JalveMex.Common.TQ.TQ300W;
-using JalveMex.Common.TQ.TQ30W;
-using JalveMex.Common.TQ.TQ30X;
-using JalveMex.Common.TQ.TQ50W;
+using static JalveMex.Common.APSla;
 using JalveMex.Modbus;
 
 namespace JalveMex.View.TQ
@@ -167,12 +161,9 @@ namespace JalveMex.View.TQ
             mvw.ShowDialog();
         }
 
-        /// <summary>
-        /// The default values are read from CoolMopaViewModel, not CoolTQViewModel.
-        /// </summary>
         private void btnModifyDefaultFrequency_Click(object sender, RoutedEventArgs e)
         {
-            ushort value = CoolMopaViewModel.DefaultFrequency;
+            uint value = CoolTQViewModel.DefaultFrequency;
 
             ModifyValueWindow mvw = new ModifyValueWindow(eValueType.DefaultFrequency, value.ToString());
             mvw.Owner = this;
@@ -180,7 +171,7 @@ namespace JalveMex.View.TQ
         }
         private void btnModifyDefaultPower_Click(object sender, RoutedEventArgs e)
         {
-            ushort value = CoolMopaViewModel.DefaultPower;
+            ushort value = CoolTQViewModel.DefaultPower;
 
             ModifyValueWindow mvw = new ModifyValueWindow(eValueType.DefaultPower, value.ToString());
             mvw.Owner = this;

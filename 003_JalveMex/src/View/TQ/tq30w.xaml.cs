@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 
 namespace JalveMex.View.TQ
 {

@@ -1,20 +1,15 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Interop;
-using JalveMex.Common.APSla;
+using static JalveMex.Common.APSla;
 using Fluent;
-using PelviBex.Mes.ViewlModel;
-using PelviBex.Mes.Model;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Interactivity;
 using Microsoft.Win32;
-using JalveMex.Modbus.TQ;
 using GalaSoft.MvvmLight.Messaging;
 using JalveMex.Modbus;
-using JalveMex.Log;
 using LiveCharts;
 using LiveCharts.Wpf;
-using LiveCharts.Defaults;
 using System.Windows.Threading;
 
 namespace JalveMex.View.TQ
