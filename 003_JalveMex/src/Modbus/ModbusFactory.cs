@@ -24,6 +24,8 @@ namespace JalveMex.Modbus
 
         private SerialPort serialPort;
 
+        private Stream rtuStream;
+
         private TcpClient tcpClient;
 
         private ushort transactionId;
@@ -55,6 +57,7 @@ namespace JalveMex.Modbus
                         serialPort.ReadTimeout = Timeout;
                         serialPort.WriteTimeout = Timeout;
                         serialPort.Open();
+                        rtuStream = serialPort.BaseStream;
                     }
                     else
                     {
@@ -80,6 +83,7 @@ namespace JalveMex.Modbus
         {
             lock (busLock)
             {
+                rtuStream = null;
                 if (serialPort != null)
                 {
                     serialPort.Close();
@@ -142,7 +146,7 @@ namespace JalveMex.Modbus
             lock (busLock)
             {
                 byte[] reply;
-                if (serialPort != null)
+                if (rtuStream != null)
                 {
                     reply = TransactRtu(slave, pdu);
                 }
@@ -174,11 +178,14 @@ namespace JalveMex.Modbus
             ushort crc = Crc16(frame, frame.Length - 2);
             frame[frame.Length - 2] = (byte)crc;
             frame[frame.Length - 1] = (byte)(crc >> 8);
-            serialPort.DiscardInBuffer();
-            serialPort.Write(frame, 0, frame.Length);
+            if (serialPort != null)
+            {
+                serialPort.DiscardInBuffer();
+            }
+            rtuStream.Write(frame, 0, frame.Length);
 
             // 地址、功能码与第三个字节决定应答的长度
-            byte[] head = ReadExactly(serialPort.BaseStream, 3);
+            byte[] head = ReadExactly(rtuStream, 3);
             int rest;
             if ((head[1] & 0x80) != 0)
             {
@@ -194,7 +201,7 @@ namespace JalveMex.Modbus
             }
             byte[] reply = new byte[3 + rest];
             head.CopyTo(reply, 0);
-            ReadExactly(serialPort.BaseStream, rest).CopyTo(reply, 3);
+            ReadExactly(rtuStream, rest).CopyTo(reply, 3);
             crc = Crc16(reply, reply.Length - 2);
             if (reply[reply.Length - 2] != (byte)crc || reply[reply.Length - 1] != (byte)(crc >> 8))
             {
