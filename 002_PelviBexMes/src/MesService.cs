@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Windows.Forms;
 
 namespace PelviBex.Mes
@@ -27,7 +28,8 @@ namespace PelviBex.Mes
         public MesService()
         {
             context = new Context();
-            client = new RestClient(string.Format("http://mes-server.example:805/Server.svc/api//invoke"));
+            // The URL comes from the config of the program that loads this library (MesUrl).
+            client = new RestClient(ConfigurationManager.AppSettings["MesUrl"] ?? "http://mes-server.example:805/Server.svc/api//invoke");
         }
 
         public static MesService GetInstance()

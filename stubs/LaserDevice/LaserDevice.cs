@@ -229,7 +229,8 @@ namespace LaserDevice
         /// Boot loader: 0x01 starts (4-byte length), 0x02 asks for and carries each packet, 0x03 ends
         /// the data and is answered with 0x04 and a result byte, 0x05 asks for and carries the verify
         /// pass, 0x06 ends it and is answered with 0x07 and 0x00 when both passes match, 0x01 when not.
-        /// A frame whose start flag, length or checksum is wrong is dropped.
+        /// A frame whose start flag, length or checksum is wrong is dropped. Each frame takes 20 ms to
+        /// handle, as programming flash does.
         /// </summary>
         private void ServeUpdate(TcpClient client)
         {
@@ -248,6 +249,8 @@ namespace LaserDevice
                         continue;
                     }
                     byte main = head[2];
+                    // Each packet takes a while to program before the next one is asked for.
+                    Thread.Sleep(20);
                     switch (head[3])
                     {
                         case 0x01:

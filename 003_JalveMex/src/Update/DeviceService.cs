@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -82,14 +83,18 @@ namespace JalveMex.Update
                     try
                     {
                         showMsg(string.Format("正在尝试连接...({0})\n", tryCount));
-                        // The device address and port are fixed here.
-                        client = new AsyncTcpClient("192.168.10.199", 5001);
+                        // The device address and port come from the program's config (UpdateDeviceIP, UpdateDevicePort).
+                        client = new AsyncTcpClient(ConfigurationManager.AppSettings["UpdateDeviceIP"] ?? "192.168.10.199",
+                            int.Parse(ConfigurationManager.AppSettings["UpdateDevicePort"] ?? "5001"));
                         client.ConnectTimeCout = 1000;
                         client.DeviceConnected = deviceConnected;
                         client.MessageReveived = messageReceived;
                         client.connectErrorSendData = false;
                         client.Connect();
                         tryCount++;
+                        // Once connected the loop ends here, so an update that is over within the
+                        // next second is not started again after Close.
+                        if (IsConneced) break;
                     }
                     catch (Exception)
                     {
