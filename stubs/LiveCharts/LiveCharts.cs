@@ -28,8 +28,6 @@ namespace LiveCharts
     public class ChartPoint
     {
         public double X { get; set; }
-
-        public double Y { get; set; }
     }
 
     public delegate void DataClickHandler(object sender, ChartPoint chartPoint);

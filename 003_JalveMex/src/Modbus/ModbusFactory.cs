@@ -253,7 +253,7 @@ namespace JalveMex.Modbus
             return buffer;
         }
 
-        public static ushort Crc16(byte[] data, int count)
+        private static ushort Crc16(byte[] data, int count)
         {
             ushort crc = 0xFFFF;
             for (int i = 0; i < count; i++)
