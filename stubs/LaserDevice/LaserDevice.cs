@@ -118,6 +118,13 @@ namespace LaserDevice
         private void Write(int address, ushort value)
         {
             Registers[address] = value;
+            // The laser runs at what it is set to: target power, period and width (127, 128, 130)
+            // become the current ones (101, 102, 100).
+            int current = address == 127 ? 101 : address == 128 ? 102 : address == 130 ? 100 : -1;
+            if (current > 0)
+            {
+                Registers[current] = value;
+            }
             if (address == BootModeRegister && value == 1 && updateListener == null)
             {
                 updateListener = new TcpListener(IPAddress.Parse(UpdateAddress), UpdatePort);

@@ -25,7 +25,7 @@ namespace DalriRex.Tests
             return port;
         }
 
-        private static ModbusFactory ConnectTcp(Laser laser)
+        public static ModbusFactory ConnectTcp(Laser laser)
         {
             int port = FreePort();
             laser.ServeTcp("127.0.0.1", port);

@@ -2203,7 +2203,7 @@ namespace JalveMex.ViewModel
             set { _firstStartTime = value; RaisePropertyChanged("FirstStartTime"); }
         }
         //第一段期限
-        private String _firstLeaseDuration = "00:00:00";
+        private String _firstLeaseDuration = "00:00:00:00";
         public String FirstLeaseDuration
         {
             get { return _firstLeaseDuration; }
@@ -3383,11 +3383,11 @@ namespace JalveMex.ViewModel
         public void WriteFirstEncrypt(int duration, string startTime, string code)
         {
             ushort[] buf = new ushort[20];
-            // Registers 0..1 get the duration, 2..3 the start date, and the code words follow in
-            // slots 4..19.
+            // Registers 0..1 get the duration (low word first), 2..3 the start date, and the code
+            // words follow in slots 4..19.
             ushort[] durations = CommonFunction.BytesToUshort(CommonFunction.intToBytes(duration));
-            buf[0] = durations[0];
-            buf[1] = durations[1];
+            buf[0] = durations[1];
+            buf[1] = durations[0];
             buf[2] = CommonFunction.DateToUshort(startTime)[0];
             buf[3] = CommonFunction.DateToUshort(startTime)[1];
             ushort[] codeUshort = CommonFunction.BytesToUshort(CommonFunction.StrToToHexBytes(code));
@@ -3435,8 +3435,8 @@ namespace JalveMex.ViewModel
         {
             ushort[] buf = new ushort[20];
             ushort[] durations = CommonFunction.BytesToUshort(CommonFunction.intToBytes(duration));
-            buf[0] = durations[0];
-            buf[1] = durations[1];
+            buf[0] = durations[1];
+            buf[1] = durations[0];
             buf[2] = CommonFunction.DateToUshort(startTime)[0];
             buf[3] = CommonFunction.DateToUshort(startTime)[1];
             ushort[] codeUshort = CommonFunction.BytesToUshort(CommonFunction.StrToToHexBytes(code));

@@ -2062,13 +2062,13 @@ namespace JalveMex.ViewModel
         {
             ushort power = ModbusFactory.GetInstance().ReadHoldingRegisters(SlaveAddress, 101,  1)[0];
             CurPower = DataConverters.GetInstance().PowerValueToInput(power);
-            // The frequency register is read back as 50000 / divider and rounded up, so a written
-            // 2500 reads as 20. Two registers are requested but only the first is used.
+            // The frequency register is read back as 50000 / divider, rounded to the nearest, so a
+            // written 2500 reads as 20. Two registers are requested but only the first is used.
             ushort fry = ModbusFactory.GetInstance().ReadHoldingRegisters(SlaveAddress, 102,  2)[0];
             // A divider of zero would divide by zero, so a zero register is shown as 0.
             if (fry > 0)
             {
-                CurFrequency = Convert.ToUInt16(Math.Ceiling(50000d / fry));
+                CurFrequency = Convert.ToUInt16(Math.Round(50000d / fry));
             }
             else
             {
