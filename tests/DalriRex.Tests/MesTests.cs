@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using JalveMex.ViewModel;
 using PelviBex.Mes;
 using PelviBex.Mes.Request.Result;
 using PelviBex.Mes.Response.Entity;
@@ -68,8 +69,8 @@ namespace DalriRex.Tests
             MesService mes = LoggedIn(out login);
             TestCodeInfo code = mes.TestCodeValidate(login.UserId, Code, "R01", "P01", "S01");
             Assert.Equal("TQ30W", code.ProductModel);
-            List<TestItemInfo> items = mes.GetQcTestListByProduct("调Q新机测试", code.ItemId).ToList();
-            Assert.Equal(new[] { "PW", "PWD" }, items.Select(i => i.Code));
+            List<TestItemInfo> items = mes.GetQcTestListByProduct("调Q新机测试", code.ItemId).Take(2).ToList();
+            Assert.Equal(new[] { "FMIN", "P18" }, items.Select(i => i.Code));
             TestDefectInfo[] defects = mes.GetQcTestDefectByTechProcess("调Q新机测试");
             Assert.Equal(2, defects.Length);
 
@@ -85,10 +86,50 @@ namespace DalriRex.Tests
             Assert.False(mes.UpdateLogAndMoveProcess(login.UserId, "NO-SUCH-CODE", "R01", "P01", "S01", items, found));
 
             ResultItem[] results = mes.GetTestDetail(login.UserId, Code, "中试_调Q_新机测试");
-            Assert.Equal(new[] { "PW", "PWD" }, results.Select(r => r.Item));
+            Assert.Equal(new[] { "FMIN", "P18" }, results.Select(r => r.Item));
             Assert.Equal(new[] { "30.5", "140" }, results.Select(r => r.CheckValue));
             Assert.Equal(new[] { "合格", "不合格" }, results.Select(r => r.Result));
             Assert.Empty(mes.GetTestDetail(login.UserId, Code, "中试_调Q_FQC"));
+        }
+
+        [Fact]
+        public void StationGetsTheNewMachineListItMeasuresAndJudgesItAgainstBothLimits()
+        {
+            MesService mes = MesService.GetInstance();
+            LoginInfo login = mes.LoginMes("op01", "123456");
+            TQAutomationMesViewModel station = new TQAutomationMesViewModel();
+            foreach (ProcessInfo process in mes.GetProcessByUserIdAndType(login.UserId))
+            {
+                station.ProcessList.Add(process);
+            }
+            TestCodeInfo code = mes.TestCodeValidate(login.UserId, Code, "R01", "P01", "S01");
+            station.GetQcTestListByProduct(code.ItemId);
+
+            // The new-machine calculation needs 31 rows; the run knows these keys, and the rows it
+            // derives (6, 12 to 15) have none.
+            List<TestItemInfo> items = station.TestItemList.ToList();
+            Assert.True(items.Count >= 31);
+            string[] keys =
+            {
+                "P_P18_0%_1K", "P_FLP_0%_1K", "P_SLP_10%_1K", "P_SLP_30%_1K", "P_SLP_50%_1K", "P_SLP_100%_1K", "Beam Size",
+                "PW_0%_1K", "PW_30%_1K", "PW_50%_1K", "PW_100%_1K", "PRT", "F_Min", "F_Max", "I_FLC_0%_1K", "I_SLC_100%_1K"
+            };
+            Assert.All(items.Where((item, i) => i != 6 && (i < 12 || i > 15)), item => Assert.Contains(item.Standard, keys));
+            Assert.All(new[] { 6, 12, 13, 14, 15 }, i => Assert.Equal("", items[i].Standard));
+
+            // Every value on a limit passes; 100% power above its upper limit fails. The derived rows
+            // of the new-machine station read the TQ view model, a WPF resource that does not run
+            // here, so a station without derived rows runs the same verdict loop.
+            foreach (TestItemInfo item in items)
+            {
+                item.CheckValue = item.TestLow != "" ? item.TestLow : item.TestHigh != "" ? item.TestHigh : "1";
+            }
+            items[5].CheckValue = "33.5";
+            station.StationsList.Add(new StationInfo { Name = "中试_调Q_复测" });
+            station.StationsSelectIndex = 0;
+            station.ExecuteCalc();
+            Assert.Equal(0, items[5].Result);
+            Assert.All(items.Where((item, i) => i != 5), item => Assert.Equal(1, item.Result));
         }
     }
 }

@@ -1065,10 +1065,8 @@ namespace JalveMex.ViewModel
         {
             try
             {
-                // Turns P19 off on the CoolMopaViewModel, while the test itself drives
-                // CoolTQViewModel.
-                CoolMopaViewModel.bP19Enable = false;
-                CoolMopaViewModel.FunctionCommand.Execute("bP19Enable");
+                CoolTQViewModel.bP19Enable = false;
+                CoolTQViewModel.FunctionCommand.Execute("bP19Enable");
                 if (th_StartTest != null)
                 {
                     th_StartTest.Abort();
@@ -1395,9 +1393,9 @@ namespace JalveMex.ViewModel
             // earlier run or from SetResultAllQualified stays as it was when a check fails.
             for (int i = 0; i < TestItemList.Count; i++)
             {
-                // TestLow is the lower limit and TestTool acts as the upper limit: lower only,
-                // upper only, both, or neither, in which case the item always passes.
-                if (!string.IsNullOrEmpty(TestItemList[i].TestLow) && string.IsNullOrEmpty(TestItemList[i].TestTool))
+                // TestLow is the lower limit and TestHigh the upper limit: lower only, upper only,
+                // both, or neither, in which case the item always passes.
+                if (!string.IsNullOrEmpty(TestItemList[i].TestLow) && string.IsNullOrEmpty(TestItemList[i].TestHigh))
                 {
                     // CheckValue must parse as a number once a limit is set; an empty value, such
                     // as the one the None power reading returns, throws and ends the run.
@@ -1406,16 +1404,16 @@ namespace JalveMex.ViewModel
                         TestItemList[i].Result = 1;
                     }
                 }
-                else if (string.IsNullOrEmpty(TestItemList[i].TestLow) && !string.IsNullOrEmpty(TestItemList[i].TestTool))
+                else if (string.IsNullOrEmpty(TestItemList[i].TestLow) && !string.IsNullOrEmpty(TestItemList[i].TestHigh))
                 {
-                    if (double.Parse(TestItemList[i].CheckValue) <= double.Parse(TestItemList[i].TestTool))
+                    if (double.Parse(TestItemList[i].CheckValue) <= double.Parse(TestItemList[i].TestHigh))
                     {
                         TestItemList[i].Result = 1;
                     }
                 }
-                else if (!string.IsNullOrEmpty(TestItemList[i].TestLow) && !string.IsNullOrEmpty(TestItemList[i].TestTool))
+                else if (!string.IsNullOrEmpty(TestItemList[i].TestLow) && !string.IsNullOrEmpty(TestItemList[i].TestHigh))
                 {
-                    if (double.Parse(TestItemList[i].CheckValue) >= double.Parse(TestItemList[i].TestLow) && double.Parse(TestItemList[i].CheckValue) <= double.Parse(TestItemList[i].TestTool))
+                    if (double.Parse(TestItemList[i].CheckValue) >= double.Parse(TestItemList[i].TestLow) && double.Parse(TestItemList[i].CheckValue) <= double.Parse(TestItemList[i].TestHigh))
                     {
                         TestItemList[i].Result = 1;
                     }
