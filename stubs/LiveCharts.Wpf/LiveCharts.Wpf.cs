@@ -1,6 +1,8 @@
 // Stand-in for LiveCharts.Wpf, which no registry serves here (a renderer: it draws nothing).
-// Only the members and XAML names DalriRex uses: LineSeries, CartesianChart and DefaultTooltip.
+// Only the members and XAML names DalriRex uses: LineSeries, CartesianChart (Series, DataTooltip,
+// DataClick) and DefaultTooltip.
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace LiveCharts.Wpf
@@ -18,6 +20,14 @@ namespace LiveCharts.Wpf
 
     public class CartesianChart : UserControl
     {
+        public static readonly DependencyProperty SeriesProperty = DependencyProperty.Register("Series", typeof(SeriesCollection), typeof(CartesianChart));
+
+        public SeriesCollection Series
+        {
+            get { return (SeriesCollection)GetValue(SeriesProperty); }
+            set { SetValue(SeriesProperty, value); }
+        }
+
         public UserControl DataTooltip { get; set; }
 
         public event DataClickHandler DataClick;

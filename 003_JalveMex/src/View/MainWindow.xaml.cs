@@ -1,5 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using GalaSoft.MvvmLight.Messaging;
 using JalveMex.Modbus;
 using JalveMex.View.MOPA;
@@ -33,6 +36,7 @@ namespace JalveMex.View
             {
                 if (laserWindow != null)
                 {
+                    laserWindow.Closing -= LaserWindow_Closing;
                     laserWindow.Close();
                     laserWindow = null;
                 }
@@ -58,8 +62,24 @@ namespace JalveMex.View
                     return;
                 }
                 this.Hide();
+                laserWindow.Closing += LaserWindow_Closing;
                 laserWindow.Show();
             }));
+        }
+
+        /// <summary>
+        /// 以标题栏关闭、Alt+F4等方式关闭激光器窗口时，与窗口的关闭按钮相同：向激光器发送关闭命令后退出程序。
+        /// 关闭按钮发出的关闭命令执行后连接已断开，程序退出时窗口直接关闭。
+        /// </summary>
+        private void LaserWindow_Closing(object sender, CancelEventArgs e)
+        {
+            Window window = (Window)sender;
+            window.Closing -= LaserWindow_Closing;
+            if (ModbusFactory.GetInstance().isConnected)
+            {
+                e.Cancel = true;
+                ((Button)window.FindName("BtnClose")).RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+            }
         }
     }
 }
