@@ -60,8 +60,8 @@ namespace DeviceManagerment
                 // anything while it is false.
                 m_bOscilloscope = true;
 
-                // If Write returns null, ToArray throws here and the catch block reports the open
-                // as failed.
+                // If Write returns null, ToArray throws here and the catch block closes the port
+                // and reports the open as failed.
                 string strDevice = Encoding.Default.GetString(Write("*idn?").ToArray());
                 if (string.IsNullOrEmpty(strDevice))
                 {
@@ -78,6 +78,7 @@ namespace DeviceManagerment
             }
             catch (Exception ex)
             {
+                serialPort.Close();
                 m_bOscilloscope = false;
                 return false;
             }

@@ -69,6 +69,7 @@ namespace DeviceManagerment
                 }
                 else
                 {
+                    resourceManager.Dispose();
                     return true;
                 }
             }

@@ -58,8 +58,8 @@ namespace DeviceManagerment
                 // is false.
                 m_bConnect = true;
 
-                // A null reply makes ToArray throw here. The catch block then returns false, but
-                // the port stays open.
+                // A null reply makes ToArray throw here. The catch block then closes the port and
+                // returns false.
                 string strDevice = Encoding.Default.GetString(Write("*idn?").ToArray());
                 if (string.IsNullOrEmpty(strDevice))
                 {
@@ -71,6 +71,7 @@ namespace DeviceManagerment
             }
             catch (Exception ex)
             {
+                serialPort.Close();
                 m_bConnect = false;
                 return false;
             }

@@ -98,7 +98,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<UserInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<ResourceInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<ProcessInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<StationInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>
@@ -213,9 +213,10 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<TestCodeInfo>>(response.Content);
-            if (!dynamicObject.Success)
+            // No answer, or an empty one, fails as a refusal does, with the transport's error.
+            if (dynamicObject == null || !dynamicObject.Success)
             {
-                MessageBox.Show(dynamicObject.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(dynamicObject == null ? response.ErrorMessage : dynamicObject.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return null;
             }
             return dynamicObject.Result;
@@ -247,7 +248,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<TestItemInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>
@@ -271,7 +272,7 @@ namespace PelviBex.Mes
             IRestResponse response = client.Execute(request);
 
             var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<TestDefectInfo>>(response.Content);
-            return dynamicObject.Result;
+            return dynamicObject == null ? null : dynamicObject.Result;
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System.Reflection;
+using System.Runtime.Serialization;
+using GalaSoft.MvvmLight.Messaging;
 using JalveMex.Modbus;
 using JalveMex.ViewModel;
 using Xunit;
@@ -37,6 +39,32 @@ namespace DalriRex.Tests
             finally
             {
                 ModbusFactory.GetInstance().CloseModbus();
+            }
+        }
+
+        [Fact]
+        public void StartupReadsOnALostLinkEndTheirThreadAndAskForAReconnect()
+        {
+            ModbusFactory.GetInstance().CloseModbus();
+            int reconnects = 0;
+            object recipient = new object();
+            Messenger.Default.Register<MessageToken>(recipient, token => { if (token == MessageToken.Conneced) reconnects++; });
+            try
+            {
+                // TQViewModel's constructor reads the main view model, a WPF resource that does not
+                // run here; the startup reads do not use it.
+                object tq = FormatterServices.GetUninitializedObject(typeof(TQViewModel));
+                foreach (object laser in new object[] { tq, new MopaViewModel(), new SemiconductorViewModel() })
+                {
+                    ModbusFactory.GetInstance().isConnected = true;
+                    laser.GetType().GetMethod("ReadDataThread", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(laser, null);
+                    Assert.False(ModbusFactory.GetInstance().isConnected);
+                }
+                Assert.Equal(3, reconnects);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(recipient);
             }
         }
 

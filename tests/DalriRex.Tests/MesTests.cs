@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using JalveMex.ViewModel;
 using PelviBex.Mes;
 using PelviBex.Mes.Request.Result;
 using PelviBex.Mes.Response.Entity;
+using RestSharp;
 using Xunit;
 
 namespace DalriRex.Tests
@@ -60,6 +62,11 @@ namespace DalriRex.Tests
             Assert.Null(mes.LoginMes("op01", "wrong"));
             Assert.Null(mes.GetResourcesByUserId("U001"));
             Assert.Null(mes.GetTestDetail("U001", Code, "中试_调Q_新机测试"));
+
+            // A server that does not answer gives no list either.
+            typeof(MesService).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(mes, new RestClient("http://127.0.0.1:" + ModbusTests.FreePort() + "/"));
+            Assert.Null(mes.GetResourcesByUserId("U001"));
         }
 
         [Fact]
@@ -105,7 +112,7 @@ namespace DalriRex.Tests
             TestCodeInfo code = mes.TestCodeValidate(login.UserId, Code, "R01", "P01", "S01");
             station.GetQcTestListByProduct(code.ItemId);
 
-            // The new-machine calculation needs 31 rows; the run knows these keys, and the rows it
+            // The new-machine calculation needs 16 rows; the run knows these keys, and the rows it
             // derives (6, 12 to 15) have none.
             List<TestItemInfo> items = station.TestItemList.ToList();
             Assert.True(items.Count >= 31);
@@ -124,9 +131,12 @@ namespace DalriRex.Tests
             {
                 item.CheckValue = item.TestLow != "" ? item.TestLow : item.TestHigh != "" ? item.TestHigh : "1";
             }
-            items[5].CheckValue = "33.5";
             station.StationsList.Add(new StationInfo { Name = "中试_调Q_复测" });
             station.StationsSelectIndex = 0;
+            station.ExecuteCalc();
+            Assert.All(items, item => Assert.Equal(1, item.Result));
+            // Calculating again judges again.
+            items[5].CheckValue = "33.5";
             station.ExecuteCalc();
             Assert.Equal(0, items[5].Result);
             Assert.All(items.Where((item, i) => i != 5), item => Assert.Equal(1, item.Result));

@@ -138,6 +138,7 @@ namespace DalriRex.Tests
             Assert.Equal("ABC", CommonFunction.UshortToString(sn).Replace("\0", ""));
             // IP: bytes high first.
             Assert.Equal(new ushort[] { 0xC0A8, 0x0A0A }, CommonFunction.BytesToUshort(new byte[] { 192, 168, 10, 10 }));
+            Assert.Equal(new ushort[] { 0x1234, 0x5600 }, CommonFunction.BytesToUshort(new byte[] { 0x12, 0x34, 0x56 }));
             Assert.Equal(new byte[] { 192, 168, 10, 10 }, CommonFunction.UshortToBytes(new ushort[] { 0xC0A8, 0x0A0A }));
             // Production date: year, then month in the high byte and day in the low byte.
             Assert.Equal(new ushort[] { 2024, 0x0C05 }, CommonFunction.DateToUshort("20241205"));

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using JalveMex.Helper;
@@ -98,10 +100,39 @@ namespace DalriRex.Tests
                 Assert.Equal(binData, laser.VerifyImage.ToArray());
                 // 1 KB packets: 1024, 2048, then 2500 of 2500 in the data pass.
                 Assert.Equal(new double[] { 1024 * 100.0 / 2500, 2048 * 100.0 / 2500, 100 }, progress.Take(3));
+
+                // A blank line stops the parse: the update fails and the device gets nothing.
+                string[] lines = File.ReadAllLines(hex);
+                File.WriteAllLines(hex, lines.Take(10).Concat(new[] { "" }).Concat(lines.Skip(10)));
+                progress = RunUpdate(hex, UpdateFileType.MCU);
+                Assert.Equal(102, progress.Last());
+                Assert.Equal(binData, laser.Image.ToArray());
             }
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void UpdateLinkReportsTheDeviceClosingIt()
+        {
+            TcpListener device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            AsyncTcpClient client = new AsyncTcpClient("127.0.0.1", ((IPEndPoint)device.LocalEndpoint).Port);
+            ManualResetEvent down = new ManualResetEvent(false);
+            client.DeviceConnected = (connected, hasError) => { if (!connected) down.Set(); };
+            client.Connect();
+            try
+            {
+                device.AcceptTcpClient().Close();
+                Assert.True(down.WaitOne(5000));
+                Assert.False(client.Connected);
+            }
+            finally
+            {
+                client.Close();
+                device.Stop();
             }
         }
 

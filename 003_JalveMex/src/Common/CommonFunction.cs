@@ -111,9 +111,9 @@ namespace JalveMex.Common
             {
                 byte[] tmpBytes = new byte[2];
                 // This is the inverse of UshortToBytes: the first byte of each pair is the high
-                // byte, so 0x12, 0x34 gives 0x1234.
+                // byte, so 0x12, 0x34 gives 0x1234. An odd last byte gets a zero low byte.
                 tmpBytes[1] = data[i * 2];
-                tmpBytes[0] = data[i * 2 + 1];
+                tmpBytes[0] = i * 2 + 1 < data.Length ? data[i * 2 + 1] : (byte)0;
                 result[i] = BitConverter.ToUInt16(tmpBytes, 0);
             }
             return result;
@@ -377,6 +377,7 @@ namespace JalveMex.Common
                 // This waits up to 1000 ms. Any exception, such as an unresolvable host name, also
                 // counts as unreachable.
                 var result = ping.Send(ip, 1000);
+                ping.Dispose();
 
                 if (result.Status == IPStatus.Success)
                 {

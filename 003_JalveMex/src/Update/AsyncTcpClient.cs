@@ -84,11 +84,10 @@ namespace JalveMex.Update
         /// </summary>
         public override void Close()
         {
-            // Close does nothing once the socket reports disconnected, so the stream is only
-            // closed while the link is still up.
-            if (client != null && client.Connected)
+            // The socket is released even after the link has dropped.
+            if (client != null)
             {
-                stream.Close();
+                if (stream != null) stream.Close();
                 client.Close();
                 LogHelper.Info(GetType(), "Device connection has been closed.");
             }
@@ -166,6 +165,12 @@ namespace JalveMex.Update
                 if (stream.CanRead)
                 {
                     iRecv = stream.EndRead(iar);
+                    // Zero bytes: the device closed its end.
+                    if (iRecv == 0)
+                    {
+                        stream.Close();
+                        if (DeviceConnected != null) DeviceConnected(false, false);
+                    }
                 }
                 else
                 {
@@ -179,8 +184,8 @@ namespace JalveMex.Update
                 LogHelper.Error(GetType(), "ReceiveMessage Error", ex);
             }
 
-            // Zero bytes means the peer closed or the read failed, so no further read is queued
-            // and the chain stops.
+            // Zero bytes means the peer closed or the read failed; either was reported above, and
+            // no further read is queued.
             if (iRecv > 0)
             {
                 var bytes = new byte[iRecv];

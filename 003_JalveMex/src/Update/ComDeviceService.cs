@@ -71,6 +71,7 @@ namespace JalveMex.Update
                 {
                     hexData = ReadBinFile(hexFilePath);
                 }
+                if (hexData == null) return;
 
                 // Rounds up to whole 1 KB packets; 2500 bytes gives 3 packets, the last one 452
                 // bytes.
@@ -129,14 +130,11 @@ namespace JalveMex.Update
                     if (port == null) { return; }
                     byte b = (byte)port.ReadByte();
 
-                    // A byte equal to the first flag byte is dropped once a frame has begun, so
-                    // payloads or checksums that contain it lose that byte.
-                    if (b == DeviceMessage.START_FLAG[0])
+                    // A byte equal to the first flag byte starts a frame only when none has begun;
+                    // inside a frame it is kept as data.
+                    if (b == DeviceMessage.START_FLAG[0] && listRec.Count == 0)//未收到起始符第一个字节
                     {
-                        if (listRec.Count == 0)//未收到起始符第一个字节
-                        {
-                            listRec.Add(b);
-                        }
+                        listRec.Add(b);
                     }
                     else
                     {
@@ -165,6 +163,13 @@ namespace JalveMex.Update
             }
             catch (Exception)
             {
+                // A port that Close has shut is no error; any other failure ends the update.
+                SerialPort current = port;
+                if (current != null && current.IsOpen)
+                {
+                    showMsg("接收数据出错,升级失败...............\n");
+                    setProgress(102);
+                }
             }
         }
 
@@ -179,6 +184,7 @@ namespace JalveMex.Update
             uint fileLength = (uint)fs.Length;
             BinaryReader br = new BinaryReader(fs);
             byte[] bytes = br.ReadBytes((int)fileLength);
+            br.Close();
 
 
             byte[] sendBytes = new byte[bytes.Length - 0x10];
@@ -232,8 +238,13 @@ namespace JalveMex.Update
                 }
                 catch
                 {
-
+                    // A line that does not parse fails the update, so no partial image is sent.
+                    sr.Close();
+                    showMsg("文件数据解析错误,升级失败...............\n");
+                    setProgress(102);
+                    return null;
                 }
+                sr.Close();
 
 
                 var hexLength = hex.Length;

@@ -143,6 +143,7 @@ namespace JalveMex.Update
                 {
                     hexData = ReadBinFile(hexFilePath);
                 }
+                if (hexData == null) return;
 
                 // Rounds up to whole 1 KB packets; 2048 bytes gives 2 packets, 2049 gives 3.
                 if (hexData.Length % 1024 > 0)
@@ -168,6 +169,7 @@ namespace JalveMex.Update
                 uint fileLength = (uint)fs.Length;
                 BinaryReader br = new BinaryReader(fs);
                 byte[] bytes = br.ReadBytes((int)fileLength);
+                br.Close();
 
 
                 // Sends the CPLD image without its first 16 bytes; a missing file returns null.
@@ -222,7 +224,13 @@ namespace JalveMex.Update
                 }
                 catch
                 {
+                    // A line that does not parse fails the update, so no partial image is sent.
+                    sr.Close();
+                    showMsg("文件数据解析错误,升级失败...............\n");
+                    setProgress(102);
+                    return null;
                 }
+                sr.Close();
 
 
                 var hexLength = hex.Length;

@@ -377,16 +377,19 @@ namespace JalveMex.View
             var clipboard = e.SourceDataObject.GetData(DataFormats.UnicodeText) as string;
 
             arr = clipboard.Replace("\r\n", "#").Replace("\t", "#").Split('#');
-            for(int i= this.dataGrid1.SelectedIndex,j=0;i<50&&j<arr.Length-1;i++,j++)
+            for(int i= this.dataGrid1.SelectedIndex,j=0;i<50&&j<arr.Length;i++,j++)
             {
-                CoolMopaViewModel.SelectWaveShapePoints[i].Y = ushort.Parse(arr[j]);
+                // An empty or non-numeric cell leaves its point as it was.
+                ushort y;
+                if (ushort.TryParse(arr[j], out y)) CoolMopaViewModel.SelectWaveShapePoints[i].Y = y;
             }
             ThreadStart threadStart = new ThreadStart(() =>
             {
                 System.Threading.Thread.Sleep(50);
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    CoolMopaViewModel.SelectWaveShapePoints[dataGrid1.SelectedIndex].Y = ushort.Parse(arr[0]);
+                    ushort first;
+                    if (ushort.TryParse(arr[0], out first)) CoolMopaViewModel.SelectWaveShapePoints[dataGrid1.SelectedIndex].Y = first;
                     CoolMopaViewModel.UpdateWaveShape();
                 }));
             });

@@ -43,6 +43,7 @@ namespace JalveMex.View
                     // 读取升级文件
                     StreamReader sReader = new StreamReader(tb_filePath.Text);
                     string fileData = sReader.ReadToEnd();
+                    sReader.Close();
 
                     // A .hex file starts with a 16-character checksum, then one separator
                     // character, then the body; the checksum covers only the body, so the split
@@ -51,10 +52,11 @@ namespace JalveMex.View
                     string body = fileData.Substring(17, fileData.Length - 17);
                     // 获取数据md5信息，用于校验文件数据正确性
                     string check = Helper.MD5Encrypt.Encrypt16(body);
-                    // On a mismatch the path stays in tb_filePath but tb_check stays empty and
-                    // updateFileType is left unchanged.
+                    // On a mismatch the path is cleared, so start has no file to send; tb_check
+                    // stays empty and updateFileType is left unchanged.
                     if (md5 != check)
                     {
+                        tb_filePath.Text = string.Empty;
                         System.Windows.MessageBox.Show("文件数据校验错误.", "提示");
                         return;
                     }
@@ -67,6 +69,7 @@ namespace JalveMex.View
                     FileStream filestream = new FileStream(tb_filePath.Text, FileMode.Open, FileAccess.Read);
                     BinaryReader bReader = new BinaryReader(filestream);
                     byte[] fileData = bReader.ReadBytes((int)filestream.Length);
+                    bReader.Close();
 
                     // A .bin file carries its 16-byte checksum as text in the first 16 bytes, and
                     // the remaining bytes are the image that gets hashed.
@@ -81,6 +84,7 @@ namespace JalveMex.View
                     // encoding before being compared with the computed hash string.
                     if (bodyMD5 != System.Text.Encoding.Default.GetString(md5))
                     {
+                        tb_filePath.Text = string.Empty;
                         System.Windows.MessageBox.Show("文件数据校验错误.", "提示");
                         return;
                     }

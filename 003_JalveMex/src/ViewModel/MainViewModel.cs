@@ -289,7 +289,8 @@ namespace JalveMex.ViewModel
             if (ModbusType == 0)
             {
                 ModbusType = 0;
-                ComName = serialPortNameList[serialPortSelectIndex];
+                // With no port chosen the name stays empty and the connect fails with its message.
+                ComName = serialPortSelectIndex >= 0 && serialPortSelectIndex < serialPortNameList.Count ? serialPortNameList[serialPortSelectIndex] : null;
             }
             else
             {

@@ -198,7 +198,10 @@ namespace JalveMex.ViewModel
             this.UserMode = CoolMainContent.UserMode;
             this.bAdministratorMode = CoolMainContent.bAdministratorMode;
             // Commands queued for a previous connection are dropped.
-            queueCommand.Clear();
+            lock (queueCommand)
+            {
+                queueCommand.Clear();
+            }
             CoolMainContent.isUpdateMode = false;
             if (readStatusThread != null)
             {
@@ -241,32 +244,42 @@ namespace JalveMex.ViewModel
             bP19Enable = false;
             bRedLightEnable = false;
             bPdEnable = false;
-            //发送读取匹配码方法
-            ReadMatchCode();
-            //发送读取基本信息方法
-            ReadDeviceBaseInfo();
-            ReadCPLDState();
-            ReadWarnState();
-            ReadInOutCtrlState();
-            ReadCurPowerFreyPlusewidth();
-            ReadPdValid();
-            ReadWarnCurrent();
-            ReadLDCurrentAdcCeeficient();
-            ReadLdSwitch();
-            ReadWarnEnableState();
-            ReadQDelay();
-            ReadWarnTemperature();
-            ReadFreqLowPower();
-            ReadFreqLowPowerStartEnd();
-            ReadFan();
-            ReadLdCurrentParameters();
-            ReadDefaultFrequencyAndPulseWidthAndPower();
-            ReadNoLinearEnable();
-            ReadNoLinearFry();
-            ReadFirstPulseHeight();
-            ReadLeaseFlage();
-            ReadFirstEncrypt();
-            ReadSecondEncrypt();
+            try
+            {
+                //发送读取匹配码方法
+                ReadMatchCode();
+                //发送读取基本信息方法
+                ReadDeviceBaseInfo();
+                ReadCPLDState();
+                ReadWarnState();
+                ReadInOutCtrlState();
+                ReadCurPowerFreyPlusewidth();
+                ReadPdValid();
+                ReadWarnCurrent();
+                ReadLDCurrentAdcCeeficient();
+                ReadLdSwitch();
+                ReadWarnEnableState();
+                ReadQDelay();
+                ReadWarnTemperature();
+                ReadFreqLowPower();
+                ReadFreqLowPowerStartEnd();
+                ReadFan();
+                ReadLdCurrentParameters();
+                ReadDefaultFrequencyAndPulseWidthAndPower();
+                ReadNoLinearEnable();
+                ReadNoLinearFry();
+                ReadFirstPulseHeight();
+                ReadLeaseFlage();
+                ReadFirstEncrypt();
+                ReadSecondEncrypt();
+            }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                //读取失败：与队列线程相同，标记断开并通知重新连接；InitValue、CloseThread的中止不算失败
+                ModbusFactory.GetInstance().isConnected = false;
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(MessageToken.Conneced);
+                return;
+            }
             this.Power = this.CurPower;
             this.Frequency = this.CurFrequency;
             this.PulseWidth = this.CurPulseWidth;
@@ -916,8 +929,7 @@ namespace JalveMex.ViewModel
         public UInt16 Dfrequency
         {
             get { return _dfrequency; }
-            // This raises the change event for "Frequency", not "Dfrequency".
-            set { _dfrequency = value; RaisePropertyChanged("Frequency"); }
+            set { _dfrequency = value; RaisePropertyChanged("Dfrequency"); }
         }
         //默认脉宽
         private UInt16 _dPulseWidth = 100;

@@ -283,7 +283,10 @@ namespace JalveMex.ViewModel
             UserMode = CoolMainContent.UserMode;
             // Stale commands from a previous session are cleared before the threads start, so they
             // are not replayed.
-            queueCommand.Clear();
+            lock (queueCommand)
+            {
+                queueCommand.Clear();
+            }
             CoolMainContent.isUpdateMode = false;
             if (readStatusThread != null)
             {
@@ -409,21 +412,32 @@ namespace JalveMex.ViewModel
             bPdEnable = false;
             
             // These startup reads run on this thread without the queue lock, while the queue
-            // thread is already running. An exception here ends this thread without being caught.
-            ReadDeviceBaseInfo();
-            ReadCPLDState();
+            // thread is already running.
+            try
+            {
+                ReadDeviceBaseInfo();
+                ReadCPLDState();
 
-            ReadInOutCtrlState();
-            ReadMatchCode();
-            ReadCurPowerFreyPlusewidth();
-            ReadMaxMinFrequency();
-            ReadPdValid();
-            ReadWarnCurrent();
+                ReadInOutCtrlState();
+                ReadMatchCode();
+                ReadCurPowerFreyPlusewidth();
+                ReadMaxMinFrequency();
+                ReadPdValid();
+                ReadWarnCurrent();
 
-            ReadLdCurrentParameters();
-            ReadLDCurrentAdcCeeficient();
-            ReadLdSwitch();
-            ReadWarnTemperature();
+                ReadLdCurrentParameters();
+                ReadLDCurrentAdcCeeficient();
+                ReadLdSwitch();
+                ReadWarnTemperature();
+            }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                // A failed read marks the link down and asks the UI to reconnect, as the queue thread
+                // does. An abort from InitValue or CloseThread is no failure.
+                ModbusFactory.GetInstance().isConnected = false;
+                Messenger.Default.Send<MessageToken>(MessageToken.Conneced);
+                return;
+            }
 
             // The editable setpoints start from the values just read, so a later write does not
             // change them unintentionally.

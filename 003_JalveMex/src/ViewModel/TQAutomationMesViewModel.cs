@@ -943,7 +943,7 @@ namespace JalveMex.ViewModel
         /// </summary>
         public void SetResultAllQualified(bool bCheck)
         {
-            // Overrides every item's result; ExecuteCalc afterwards can only raise results to 1.
+            // Overrides every item's result; ExecuteCalc afterwards judges every item again.
             if (TestItemList.Count > 0)
             {
                 for (int i = 0; i < TestItemList.Count; i++)
@@ -1322,7 +1322,7 @@ namespace JalveMex.ViewModel
                 SLP100%1KHz功率*频率/FRY最小值/PW衰减比=	N16/C7/M16*1000000
         */
 
-                if (TestItemList.Count < 31)
+                if (TestItemList.Count < 16)
                 {
                     return;
                 }
@@ -1389,10 +1389,11 @@ namespace JalveMex.ViewModel
                 TestItemList[15].CheckValue = Math.Round(double.Parse(TestItemList[5].CheckValue) / double.Parse(TestItemList[10].CheckValue) / CoolTQViewModel.DefultMinFrequency * 1000000, 0).ToString();
             }
 
-            // Result is only ever set to 1 here; it is never reset to 0, so a value left from an
-            // earlier run or from SetResultAllQualified stays as it was when a check fails.
+            // Each item starts as failed (0) and is set to 1 when its check passes, so a verdict
+            // from an earlier run or from SetResultAllQualified does not outlive a failing value.
             for (int i = 0; i < TestItemList.Count; i++)
             {
+                TestItemList[i].Result = 0;
                 // TestLow is the lower limit and TestHigh the upper limit: lower only, upper only,
                 // both, or neither, in which case the item always passes.
                 if (!string.IsNullOrEmpty(TestItemList[i].TestLow) && string.IsNullOrEmpty(TestItemList[i].TestHigh))

@@ -146,7 +146,10 @@ namespace JalveMex.ViewModel
             UserMode = CoolMainContent.UserMode;
             // Commands left over from a previous session are dropped before the threads start
             // again.
-            queueCommand.Clear();
+            lock (queueCommand)
+            {
+                queueCommand.Clear();
+            }
             CoolMainContent.isUpdateMode = false;
 
             // The old threads are aborted before new ones start, so only one poller and one worker
@@ -269,21 +272,33 @@ namespace JalveMex.ViewModel
             bP19Enable = false;
             bRedLightEnable = false;
             bPdEnable = false;
-            ReadDeviceBaseInfo();
-            ReadCPLDState();
-            ReadInOutCtrlState();
-            ReadMatchCode();
-            ReadCurPowerFreyPlusewidth();
-            ReadDefaultFrequencyAndPulseWidthAndPower();
-            ReadMaxMinFrequency();
-            ReadPdValid();
-            ReadWarnCurrent();
-            ReadLdCurrentParameters();
-            ReadLDCurrentAdcCeeficient();
-            ReadLdSwitch();
-            ReadWarnTemperature();
-            ReadLD1DivFreq();
-            ReadHighFreqCurrentOffset();
+            try
+            {
+                ReadDeviceBaseInfo();
+                ReadCPLDState();
+                ReadInOutCtrlState();
+                ReadMatchCode();
+                ReadCurPowerFreyPlusewidth();
+                ReadDefaultFrequencyAndPulseWidthAndPower();
+                ReadMaxMinFrequency();
+                ReadPdValid();
+                ReadWarnCurrent();
+                ReadLdCurrentParameters();
+                ReadLDCurrentAdcCeeficient();
+                ReadLdSwitch();
+                ReadWarnTemperature();
+                ReadLD1DivFreq();
+                ReadHighFreqCurrentOffset();
+            }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                // A failed read ends this thread as a failed command ends the queue thread: the link
+                // is marked down and the UI is asked to reconnect. An abort from InitValue or
+                // CloseThread is no failure.
+                ModbusFactory.GetInstance().isConnected = false;
+                GalaSoft.MvvmLight.Messaging.Messenger.Default.Send<MessageToken>(MessageToken.Conneced);
+                return;
+            }
             Power = CurPower;
             Frequency = CurFrequency;
             PulseWidth = CurPulseWidth;
@@ -910,7 +925,7 @@ namespace JalveMex.ViewModel
             set 
             {
                 _dfrequency = value;
-                RaisePropertyChanged("Frequency");
+                RaisePropertyChanged("Dfrequency");
             }
         }
         public ushort DPower

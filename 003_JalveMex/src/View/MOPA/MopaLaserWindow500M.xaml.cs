@@ -376,9 +376,11 @@ namespace JalveMex.View.MOPA
             {
                 string str = e.SourceDataObject.GetData(DataFormats.UnicodeText) as string;
                 arr = str.Replace("\r\n", "#").Replace("\t", "#").Split('#');
-                for (int i = dataGrid1.SelectedIndex,j = 0; i < 50 && j < arr.Length - 1; i++, j++)
+                for (int i = dataGrid1.SelectedIndex,j = 0; i < 50 && j < arr.Length; i++, j++)
                 {
-                    CoolMopaViewModel.SelectWaveShapePoints[i].Y = ushort.Parse(arr[j]);
+                    // An empty or non-numeric cell leaves its point as it was.
+                    ushort y;
+                    if (ushort.TryParse(arr[j], out y)) CoolMopaViewModel.SelectWaveShapePoints[i].Y = y;
                 }
 
                 Thread thread = new Thread(() =>
@@ -386,7 +388,8 @@ namespace JalveMex.View.MOPA
                     Thread.Sleep(50);
                     Dispatcher.Invoke(() =>
                     {
-                        CoolMopaViewModel.SelectWaveShapePoints[dataGrid1.SelectedIndex].Y = ushort.Parse(arr[0]);
+                        ushort first;
+                        if (ushort.TryParse(arr[0], out first)) CoolMopaViewModel.SelectWaveShapePoints[dataGrid1.SelectedIndex].Y = first;
                         CoolMopaViewModel.UpdateWaveShape();
                     });
                 });

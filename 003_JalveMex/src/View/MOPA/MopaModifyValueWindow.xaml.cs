@@ -136,8 +136,8 @@ namespace JalveMex.View.MOPA
             if (type == eValueType.Power)
             {
                 //第一步判断输入值是否合法
-                ushort temp = ushort.Parse(this.value.Text);
-                if (temp < 0 || temp > 100)
+                ushort temp;
+                if (!ushort.TryParse(this.value.Text, out temp) || temp < 0 || temp > 100)
                 {
                     MessageBox.Show("功率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -147,8 +147,8 @@ namespace JalveMex.View.MOPA
             }
             else if (type == eValueType.Frequency)
             {
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 4000)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 4000)
                 {
                     MessageBox.Show("频率超出范围", "提示");
                     return;
@@ -158,8 +158,8 @@ namespace JalveMex.View.MOPA
             }
             else if (type == eValueType.PluseWidth)
             {
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 500)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 500)
                 {
                     MessageBox.Show("脉宽超出范围", "提示");
                     return;
@@ -169,8 +169,8 @@ namespace JalveMex.View.MOPA
             }
             else if (type == eValueType.FirstPluseHeight)
             {
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 0 || temp > 100)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 0 || temp > 100)
                 {
                     MessageBox.Show("首脉冲高度超出范围", "提示");
                     return;
@@ -211,8 +211,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("频率超出范围", "提示");
                     return;
                 }
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 4000)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 4000)
                 {
                     MessageBox.Show("频率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -227,8 +227,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("脉宽超出范围", "提示");
                     return;
                 }
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 500)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 500)
                 {
                     MessageBox.Show("脉宽超出范围", "提示");
                     return;
@@ -240,8 +240,8 @@ namespace JalveMex.View.MOPA
             else if (type == eValueType.DefaultPower)
             {
                 //第一步判断输入值是否合法
-                ushort temp = ushort.Parse(this.value.Text);
-                if (temp < 0 || temp > 100)
+                ushort temp;
+                if (!ushort.TryParse(this.value.Text, out temp) || temp < 0 || temp > 100)
                 {
                     MessageBox.Show("功率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -256,8 +256,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("频率超出范围", "提示");
                     return;
                 }
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 10000)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 10000)
                 {
                     MessageBox.Show("频率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;

@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using JalveMex.Common;
 
 namespace JalveMex.View.Mes
@@ -21,7 +23,14 @@ namespace JalveMex.View.Mes
                 if (userinfo.Length == 2)
                 {
                     this.tb_username.Text = userinfo[0];
-                    this.pd_pwd.Password = userinfo[1];
+                    // 密码由当前Windows用户加密保存，无法解密（如旧版的明文）时不填
+                    try
+                    {
+                        this.pd_pwd.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(userinfo[1]), null, DataProtectionScope.CurrentUser));
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
             }
         }
@@ -36,7 +45,8 @@ namespace JalveMex.View.Mes
             bool success = APSla.TqAutomationMesVM.LoginMes(this.tb_username.Text, this.pd_pwd.Password);
             if (success)
             {
-                File.WriteAllText(Environment.CurrentDirectory + "\\user.ini", string.Format("{0}&{1}", this.tb_username.Text, this.pd_pwd.Password));
+                File.WriteAllText(Environment.CurrentDirectory + "\\user.ini", string.Format("{0}&{1}", this.tb_username.Text,
+                    Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(this.pd_pwd.Password), null, DataProtectionScope.CurrentUser))));
             }
             this.Close();
         }

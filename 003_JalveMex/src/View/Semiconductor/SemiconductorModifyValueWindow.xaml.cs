@@ -106,9 +106,9 @@ namespace JalveMex.View.Semiconductor
         {
             if (type == eValueType.Power)
             {
-                // ushort.Parse throws on empty text, non-numeric text, or values above 65535.
-                ushort setValue = ushort.Parse(this.value.Text);
-                if (setValue < 0 || setValue > 100)
+                // Empty text, non-numeric text and values above 65535 get the range message too.
+                ushort setValue;
+                if (!ushort.TryParse(this.value.Text, out setValue) || setValue < 0 || setValue > 100)
                 {
                     MessageBox.Show("功率超出范围", "提示");
                     return;
@@ -119,9 +119,9 @@ namespace JalveMex.View.Semiconductor
             }
             else if (type == eValueType.Frequency)
             {
-                ushort setValue = ushort.Parse(this.value.Text);
+                ushort setValue;
                 // The bounds are inclusive. They are read again here, at click time.
-                if (setValue < CoolSemiconductorViewModel.MinFrequency || setValue > CoolSemiconductorViewModel.MaxFrequency)
+                if (!ushort.TryParse(this.value.Text, out setValue) || setValue < CoolSemiconductorViewModel.MinFrequency || setValue > CoolSemiconductorViewModel.MaxFrequency)
                 {
                     MessageBox.Show("频率超出范围", "提示");
                     return;
@@ -132,8 +132,14 @@ namespace JalveMex.View.Semiconductor
             }
             else if (type == eValueType.PluseWidth)
             {
-                // Pulse width is not range-checked here.
-                CoolSemiconductorViewModel.PulseWidth = ushort.Parse(this.value.Text);
+                // Pulse width is not range-checked here; text that is not a number is refused.
+                ushort setValue;
+                if (!ushort.TryParse(this.value.Text, out setValue))
+                {
+                    MessageBox.Show("脉宽超出范围", "提示");
+                    return;
+                }
+                CoolSemiconductorViewModel.PulseWidth = setValue;
                 CoolSemiconductorViewModel.WritePluseWidth();
             }
             else if (type == eValueType.ProductionDate)

@@ -76,8 +76,8 @@ namespace JalveMex.View.TQ
             if (type == eValueType.Power || type == eValueType.DefaultPower)
             {
                 //第一步判断输入值是否合法
-                ushort temp = ushort.Parse(this.value.Text);
-                if (temp > 100)
+                ushort temp;
+                if (!ushort.TryParse(this.value.Text, out temp) || temp > 100)
                 {
                     MessageBox.Show("功率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -95,8 +95,8 @@ namespace JalveMex.View.TQ
             }
             else if (type == eValueType.Frequency || type == eValueType.DefaultFrequency)
             {
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < CoolTQViewModel.DefultMinFrequency || temp > CoolTQViewModel.DefultMaxFrequency)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < CoolTQViewModel.DefultMinFrequency || temp > CoolTQViewModel.DefultMaxFrequency)
                 {
                     MessageBox.Show("频率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -114,8 +114,8 @@ namespace JalveMex.View.TQ
             }
             else if (type == eValueType.PluseWidth)
             {
-                ushort temp = ushort.Parse(value.Text);
-                if (temp < 1 || temp > 500)
+                ushort temp;
+                if (!ushort.TryParse(value.Text, out temp) || temp < 1 || temp > 500)
                 {
                     MessageBox.Show("脉宽超出范围", "提示");
                     return;
