@@ -274,7 +274,7 @@ namespace DeviceManagerment
         {
             try
             {
-                lm_Co1.Write(PowerMeter_Handel, "SP"); ; //SP返回mw,SW返回瓦， * 029089110703 000265.7600 1
+                lm_Co1.Write(PowerMeter_Handel, "SP"); //SP返回mw,SW返回瓦， * 029089110703 000265.7600 1
 
                 string str = string.Empty;
                 lm_Co1.Read(PowerMeter_Handel, out str);
