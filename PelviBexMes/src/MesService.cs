@@ -52,25 +52,25 @@ namespace PelviBex.Mes
 
             try
             {
-                BaseRequest artt = new BaseRequest();
-                artt.Context = new Context();//空明文
-                artt.Parameters = new ParameterInfo[2] { new ParameterInfo(), new ParameterInfo() };
-                artt.Parameters[0].Type = "userName";
-                artt.Parameters[0].Value = userName;
-                artt.Parameters[1].Type = "pwd";
-                artt.Parameters[1].Value = password;
-                artt.Method = "Login";
-                artt.ApiType = "LoginController";
+                BaseRequest baseRequest = new BaseRequest();
+                baseRequest.Context = new Context();//空明文
+                baseRequest.Parameters = new ParameterInfo[2] { new ParameterInfo(), new ParameterInfo() };
+                baseRequest.Parameters[0].Type = "userName";
+                baseRequest.Parameters[0].Value = userName;
+                baseRequest.Parameters[1].Type = "pwd";
+                baseRequest.Parameters[1].Value = password;
+                baseRequest.Method = "Login";
+                baseRequest.ApiType = "LoginController";
 
                 RestRequest request = new RestRequest(Method.POST);
-                request.AddJsonBody(artt);
+                request.AddJsonBody(baseRequest);
                 IRestResponse response = client.Execute(request);
-                var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<LoginInfo>>(response.Content);
+                var baseResponse = JsonConvert.DeserializeObject<BaseResponse<LoginInfo>>(response.Content);
 
                 //保存访问参数
-                context.Ticket = dynamicObject.Context.Ticket;
-                context.InvOrgId = dynamicObject.Context.InvOrgId;
-                return dynamicObject.Result;
+                context.Ticket = baseResponse.Context.Ticket;
+                context.InvOrgId = baseResponse.Context.InvOrgId;
+                return baseResponse.Result;
             }
             catch (Exception)
             {
@@ -85,20 +85,20 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public UserInfo GetByCode(string userName)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
-            artt.Parameters = new ParameterInfo[1] { new ParameterInfo() };
-            artt.Parameters[0].Type = "userName";
-            artt.Parameters[0].Value = userName;
-            artt.Method = "GetByCode";
-            artt.ApiType = "UserController";
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
+            baseRequest.Parameters = new ParameterInfo[1] { new ParameterInfo() };
+            baseRequest.Parameters[0].Type = "userName";
+            baseRequest.Parameters[0].Value = userName;
+            baseRequest.Method = "GetByCode";
+            baseRequest.ApiType = "UserController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<UserInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseResponse<UserInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -108,20 +108,20 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public ResourceInfo[] GetResourcesByUserId(string userId)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
-            artt.Parameters = new ParameterInfo[1] { new ParameterInfo() };
-            artt.Parameters[0].Type = "userId";
-            artt.Parameters[0].Value = userId;
-            artt.Method = "GetResourcesByUserId";
-            artt.ApiType = "AutoTestInterfaceController";
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
+            baseRequest.Parameters = new ParameterInfo[1] { new ParameterInfo() };
+            baseRequest.Parameters[0].Type = "userId";
+            baseRequest.Parameters[0].Value = userId;
+            baseRequest.Method = "GetResourcesByUserId";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<ResourceInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<ResourceInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -131,20 +131,20 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public ProcessInfo[] GetProcessByUserIdAndType(string userId)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
-            artt.Parameters = new ParameterInfo[1] { new ParameterInfo() };
-            artt.Parameters[0].Type = "userId";
-            artt.Parameters[0].Value = userId;
-            artt.Method = "GetProcessByUserIdAndType";
-            artt.ApiType = "AutoTestInterfaceController";
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
+            baseRequest.Parameters = new ParameterInfo[1] { new ParameterInfo() };
+            baseRequest.Parameters[0].Type = "userId";
+            baseRequest.Parameters[0].Value = userId;
+            baseRequest.Method = "GetProcessByUserIdAndType";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<ProcessInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<ProcessInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -155,28 +155,28 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public StationInfo[] GetStationsByResourceId(string reourceId, string processId)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
-            artt.Parameters = new ParameterInfo[2]
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
+            baseRequest.Parameters = new ParameterInfo[2]
             {
                new ParameterInfo(),
                 new ParameterInfo()
             };
-            artt.Parameters[0].Type = "reourceId";
-            artt.Parameters[0].Value = reourceId;
+            baseRequest.Parameters[0].Type = "reourceId";
+            baseRequest.Parameters[0].Value = reourceId;
 
-            artt.Parameters[1].Type = "processId";
-            artt.Parameters[1].Value = processId;
+            baseRequest.Parameters[1].Type = "processId";
+            baseRequest.Parameters[1].Value = processId;
 
-            artt.Method = "GetStationsByResourceId";
-            artt.ApiType = "AutoTestInterfaceController";
+            baseRequest.Method = "GetStationsByResourceId";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<StationInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<StationInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -190,9 +190,9 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public TestCodeInfo TestCodeValidate(string userId, string code, string resourceId, string processId, string stationId)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
-            artt.Parameters = new ParameterInfo[2]
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
+            baseRequest.Parameters = new ParameterInfo[2]
             {
                 new ParameterInfo()
                 {
@@ -205,21 +205,21 @@ namespace PelviBex.Mes
                     Value=new CodeID(resourceId,processId,userId,stationId,"0.0")
                 }
             };
-            artt.Method = "TestValidate";
-            artt.ApiType = "AutoTestInterfaceController";
+            baseRequest.Method = "TestValidate";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<TestCodeInfo>>(response.Content);
+            var baseResponse = JsonConvert.DeserializeObject<BaseResponse<TestCodeInfo>>(response.Content);
             // No answer, or an empty one, fails as a refusal does, with the transport's error.
-            if (dynamicObject == null || !dynamicObject.Success)
+            if (baseResponse == null || !baseResponse.Success)
             {
-                MessageBox.Show(dynamicObject == null ? response.ErrorMessage : dynamicObject.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(baseResponse == null ? response.ErrorMessage : baseResponse.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return null;
             }
-            return dynamicObject.Result;
+            return baseResponse.Result;
         }
 
         /// <summary>
@@ -230,25 +230,25 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public TestItemInfo[] GetQcTestListByProduct(string processName, string productId)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
             //工序名称要和MES的保持一致
-            artt.Parameters = new ParameterInfo[3] { new ParameterInfo(), new ParameterInfo(), new ParameterInfo() };
-            artt.Parameters[0].Type = "qcType";
-            artt.Parameters[0].Value = processName;
-            artt.Parameters[1].Type = "productId";
-            artt.Parameters[1].Value = productId;
-            artt.Parameters[2].Type = "";
-            artt.Parameters[2].Value = "model";
-            artt.Method = "GetQcTestListByProduct";
-            artt.ApiType = "AutoTestInterfaceController";
+            baseRequest.Parameters = new ParameterInfo[3] { new ParameterInfo(), new ParameterInfo(), new ParameterInfo() };
+            baseRequest.Parameters[0].Type = "qcType";
+            baseRequest.Parameters[0].Value = processName;
+            baseRequest.Parameters[1].Type = "productId";
+            baseRequest.Parameters[1].Value = productId;
+            baseRequest.Parameters[2].Type = "";
+            baseRequest.Parameters[2].Value = "model";
+            baseRequest.Method = "GetQcTestListByProduct";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<TestItemInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<TestItemInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -258,21 +258,21 @@ namespace PelviBex.Mes
         /// <returns></returns>
         public TestDefectInfo[] GetQcTestDefectByTechProcess(string processName)
         {
-            BaseRequest artt = new BaseRequest();
-            artt.Context = context;
+            BaseRequest baseRequest = new BaseRequest();
+            baseRequest.Context = context;
             //工序名称要和MES的保持一致
-            artt.Parameters = new ParameterInfo[1] { new ParameterInfo() };
-            artt.Parameters[0].Type = "ProcessName";
-            artt.Parameters[0].Value = processName;
-            artt.Method = "GetQcTestDefectByTechProcess";
-            artt.ApiType = "AutoTestInterfaceController";
+            baseRequest.Parameters = new ParameterInfo[1] { new ParameterInfo() };
+            baseRequest.Parameters[0].Type = "ProcessName";
+            baseRequest.Parameters[0].Value = processName;
+            baseRequest.Method = "GetQcTestDefectByTechProcess";
+            baseRequest.ApiType = "AutoTestInterfaceController";
 
             RestRequest request = new RestRequest(Method.POST);
-            request.AddJsonBody(artt);
+            request.AddJsonBody(baseRequest);
             IRestResponse response = client.Execute(request);
 
-            var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<TestDefectInfo>>(response.Content);
-            return dynamicObject == null ? null : dynamicObject.Result;
+            var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<TestDefectInfo>>(response.Content);
+            return baseResponse == null ? null : baseResponse.Result;
         }
 
         /// <summary>
@@ -291,9 +291,9 @@ namespace PelviBex.Mes
         {
             try
             {
-                BaseRequest artt = new BaseRequest();
-                artt.Context = context;
-                artt.Parameters = new ParameterInfo[3]
+                BaseRequest baseRequest = new BaseRequest();
+                baseRequest.Context = context;
+                baseRequest.Parameters = new ParameterInfo[3]
                 {
                new ParameterInfo()
                {
@@ -311,17 +311,17 @@ namespace PelviBex.Mes
                     Value=new CodeID(resourceId,processId,userId,stationId,"0.0")
                 }
                 };
-                artt.Method = "UpdateLogAndMoveProcess";
-                artt.ApiType = "AutoTestInterfaceController";
+                baseRequest.Method = "UpdateLogAndMoveProcess";
+                baseRequest.ApiType = "AutoTestInterfaceController";
 
                 RestRequest request = new RestRequest(Method.POST);
-                request.AddJsonBody(artt);
+                request.AddJsonBody(baseRequest);
                 IRestResponse response = client.Execute(request);
 
-                var dynamicObject = JsonConvert.DeserializeObject<BaseResponse<NullResponse>>(response.Content);
-                if (dynamicObject != null && dynamicObject.Success)
+                var baseResponse = JsonConvert.DeserializeObject<BaseResponse<NullResponse>>(response.Content);
+                if (baseResponse != null && baseResponse.Success)
                 {
-                    if (dynamicObject.Success)
+                    if (baseResponse.Success)
                     {
                         return true;
                     }
@@ -345,24 +345,24 @@ namespace PelviBex.Mes
         {
             try
             {
-                BaseRequest artt = new BaseRequest();
-                artt.Context = context;
-                artt.Parameters = new ParameterInfo[2] { new ParameterInfo(), new ParameterInfo() };
-                artt.Parameters[0].Value = code;
-                artt.Parameters[1].Value = testItem;
-                artt.Method = "GetTestDetail";
-                artt.ApiType = "InfoExchangeContorller";
+                BaseRequest baseRequest = new BaseRequest();
+                baseRequest.Context = context;
+                baseRequest.Parameters = new ParameterInfo[2] { new ParameterInfo(), new ParameterInfo() };
+                baseRequest.Parameters[0].Value = code;
+                baseRequest.Parameters[1].Value = testItem;
+                baseRequest.Method = "GetTestDetail";
+                baseRequest.ApiType = "InfoExchangeContorller";
 
                 RestRequest request = new RestRequest(Method.POST);
-                request.AddJsonBody(artt);
+                request.AddJsonBody(baseRequest);
                 IRestResponse response = client.Execute(request);
 
-                var dynamicObject = JsonConvert.DeserializeObject<BaseArryResponse<ResultItem>>(response.Content);
-                if (dynamicObject != null && dynamicObject.Success)
+                var baseResponse = JsonConvert.DeserializeObject<BaseArryResponse<ResultItem>>(response.Content);
+                if (baseResponse != null && baseResponse.Success)
                 {
-                    if (dynamicObject.Success)
+                    if (baseResponse.Success)
                     {
-                        return dynamicObject.Result;
+                        return baseResponse.Result;
                     }
                     return null;
                 }
