@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 
 namespace JalveMex.Modbus
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.Model;
 using JalveMex.Modbus;
 using JalveMex.View;

@@ -9,7 +9,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using log4net;
 using log4net.Config;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.Model;
 using JalveMex.Modbus;
 using JalveMex.View;

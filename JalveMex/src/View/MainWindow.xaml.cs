@@ -8,7 +8,7 @@ using JalveMex.Modbus;
 using JalveMex.View.MOPA;
 using JalveMex.View.Semiconductor;
 using JalveMex.View.TQ;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 
 namespace JalveMex.View
 {

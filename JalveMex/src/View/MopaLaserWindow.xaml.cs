@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
 using JalveMex.Common;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.Modbus;
 using System.Windows.Markup;
 using DeviceManagerment;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using JalveMex.Update;
 using System.IO;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using System.Threading;
 using JalveMex.Modbus;
 using GalaSoft.MvvmLight.Messaging;

@@ -1,5 +1,5 @@
 using JalveMex.Common;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.Modbus;
 using JalveMex.Model;
 using GalaSoft.MvvmLight;

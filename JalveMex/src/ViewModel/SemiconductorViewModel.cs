@@ -9,7 +9,7 @@ using System.Threading;
 using JalveMex.Modbus;
 using System.Diagnostics;
 using System.Collections.Generic;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 
 namespace JalveMex.ViewModel
 {

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 namespace JalveMex.View.MOPA
 {
     /// <summary>

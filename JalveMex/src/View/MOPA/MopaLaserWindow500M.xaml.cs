@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using JalveMex.Common;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.ViewModel;
 using JalveMex.Modbus;
 using System.Threading;

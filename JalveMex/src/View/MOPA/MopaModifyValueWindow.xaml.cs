@@ -142,8 +142,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("功率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.Power = temp;
-                APSla.CoolMopaViewModel.WritePower();
+                ViewModelLocator.CoolMopaViewModel.Power = temp;
+                ViewModelLocator.CoolMopaViewModel.WritePower();
             }
             else if (type == eValueType.Frequency)
             {
@@ -153,8 +153,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("频率超出范围", "提示");
                     return;
                 }
-                APSla.CoolMopaViewModel.Frequency = temp;
-                APSla.CoolMopaViewModel.WriteFrequency();
+                ViewModelLocator.CoolMopaViewModel.Frequency = temp;
+                ViewModelLocator.CoolMopaViewModel.WriteFrequency();
             }
             else if (type == eValueType.PluseWidth)
             {
@@ -164,8 +164,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("脉宽超出范围", "提示");
                     return;
                 }
-                APSla.CoolMopaViewModel.PulseWidth = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WritePluseWidth();
+                ViewModelLocator.CoolMopaViewModel.PulseWidth = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WritePluseWidth();
             }
             else if (type == eValueType.FirstPluseHeight)
             {
@@ -175,13 +175,13 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("首脉冲高度超出范围", "提示");
                     return;
                 }
-                APSla.CoolMopaViewModel.FirstPulseHeight = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WriteFirstPulseHeight();
+                ViewModelLocator.CoolMopaViewModel.FirstPulseHeight = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WriteFirstPulseHeight();
             }
             else if (type == eValueType.ProductionDate)
             {
-                APSla.CoolMopaViewModel.ProductionDate = this.date.Text;
-                APSla.CoolMopaViewModel.WriteProductionDate();
+                ViewModelLocator.CoolMopaViewModel.ProductionDate = this.date.Text;
+                ViewModelLocator.CoolMopaViewModel.WriteProductionDate();
             }
             else if (type == eValueType.SN)
             {
@@ -190,8 +190,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("字符数不能大于16个", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.SN = this.value.Text;
-                APSla.CoolMopaViewModel.WriteSN();
+                ViewModelLocator.CoolMopaViewModel.SN = this.value.Text;
+                ViewModelLocator.CoolMopaViewModel.WriteSN();
             }
             else if (type == eValueType.IP)
             {
@@ -200,8 +200,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("输入的IP地址非法","提示",MessageBoxButton.OK,MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.IPAdrress = value.Text;
-                APSla.CoolMopaViewModel.WriteIP();
+                ViewModelLocator.CoolMopaViewModel.IPAdrress = value.Text;
+                ViewModelLocator.CoolMopaViewModel.WriteIP();
 
             }
             else if (type == eValueType.DefaultFrequency)
@@ -217,8 +217,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("频率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.Dfrequency = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WriteDefaultFrequency();
+                ViewModelLocator.CoolMopaViewModel.Dfrequency = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WriteDefaultFrequency();
             }
             else if (type == eValueType.DefaultPluseWidth)
             {
@@ -234,8 +234,8 @@ namespace JalveMex.View.MOPA
                     return;
                 }
 
-                APSla.CoolMopaViewModel.DPulseWidth = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WriteDefaultPluseWidth();
+                ViewModelLocator.CoolMopaViewModel.DPulseWidth = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WriteDefaultPluseWidth();
             }
             else if (type == eValueType.DefaultPower)
             {
@@ -246,8 +246,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("功率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.DPower = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WriteDefaultPower();
+                ViewModelLocator.CoolMopaViewModel.DPower = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WriteDefaultPower();
             }
             else if (type == eValueType.NoLinearfry)
             {
@@ -262,8 +262,8 @@ namespace JalveMex.View.MOPA
                     MessageBox.Show("频率超出范围", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                APSla.CoolMopaViewModel.NoLinearFry = ushort.Parse(value.Text);
-                APSla.CoolMopaViewModel.WriteNoLinearFry();
+                ViewModelLocator.CoolMopaViewModel.NoLinearFry = ushort.Parse(value.Text);
+                ViewModelLocator.CoolMopaViewModel.WriteNoLinearFry();
             }
             this.Close();
         }

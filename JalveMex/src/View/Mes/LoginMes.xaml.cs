@@ -42,7 +42,7 @@ namespace JalveMex.View.Mes
                 MessageBox.Show("用户名或密码不能为空", "提示", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            bool success = APSla.TqAutomationMesVM.LoginMes(this.tb_username.Text, this.pd_pwd.Password);
+            bool success = ViewModelLocator.TqAutomationMesVM.LoginMes(this.tb_username.Text, this.pd_pwd.Password);
             if (success)
             {
                 File.WriteAllText(Environment.CurrentDirectory + "\\user.ini", string.Format("{0}&{1}", this.tb_username.Text,

@@ -1,7 +1,7 @@
 using Fluent;
 using System.Windows;
 using System.Windows.Controls;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 namespace JalveMex.View.Semiconductor
 {
     /// <summary>

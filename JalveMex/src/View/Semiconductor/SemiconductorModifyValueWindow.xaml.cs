@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JalveMex.Common;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using JalveMex.Modbus;
 
 namespace JalveMex.View.Semiconductor

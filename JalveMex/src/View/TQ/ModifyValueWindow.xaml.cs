@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using JalveMex.Common;
 using JalveMex.Modbus;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 
 namespace JalveMex.View.TQ
 {

@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Interop;
-using static JalveMex.Common.APSla;
+using static JalveMex.Common.ViewModelLocator;
 using Fluent;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Interactivity;

@@ -8,7 +8,7 @@ namespace JalveMex.Common
     /// Each property reads Application.Current.Resources on every access, so it needs a running WPF
     /// Application. A missing key, or a resource of another type, yields null.
     /// </summary>
-    public class APSla
+    public class ViewModelLocator
     {
         public static MainViewModel CoolMainContent
         {
