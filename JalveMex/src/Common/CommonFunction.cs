@@ -130,11 +130,11 @@ namespace JalveMex.Common
             int year;
             int month;
             int day;
-            year = (int)data[0];
+            year = data[0];
             // Register 0 is the year. Register 1 holds the month in its high byte and the day in
             // its low byte, so 0x0C05 gives "1205" after the year. The year is not zero-padded.
-            month = (int)BitConverter.GetBytes(data[1])[1];
-            day = (int)BitConverter.GetBytes(data[1])[0];
+            month = BitConverter.GetBytes(data[1])[1];
+            day = BitConverter.GetBytes(data[1])[0];
             return string.Format("{0}{1:D2}{2:D2}", year, month, day);
         }
         /// <summary>

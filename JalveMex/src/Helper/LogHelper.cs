@@ -39,7 +39,7 @@ namespace JalveMex.Helper
             ILog log = LogManager.GetLogger(type);
             log.Error(msg, ex);
         }
-        public static void Falat(Type type, string msg, Exception ex)
+        public static void Fatal(Type type, string msg, Exception ex)
         {
             ILog log = LogManager.GetLogger(type);
             log.Fatal(msg, ex);

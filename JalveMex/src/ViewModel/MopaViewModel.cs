@@ -148,7 +148,7 @@ namespace JalveMex.ViewModel
                     {
                         SelectWaveShapePoints[i].Y = 0;
                     }
-                    dat[i] = (double)SelectWaveShapePoints[i].Y;
+                    dat[i] = SelectWaveShapePoints[i].Y;
                 }
                 SeriesCollection = new SeriesCollection
                 {

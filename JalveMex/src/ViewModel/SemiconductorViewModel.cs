@@ -256,7 +256,7 @@ namespace JalveMex.ViewModel
         {
             get
             {
-                return _writeDataToMCUCmd = new RelayCommand(WriteDataToMcu1);
+                return _writeDataToMCUCmd = new RelayCommand(EnqueueWriteDataToMCU);
             }
         }
 
@@ -265,7 +265,7 @@ namespace JalveMex.ViewModel
         {
             get
             {
-                return _writeDataToFlashCmd = new RelayCommand(WriteDataToFlash1);
+                return _writeDataToFlashCmd = new RelayCommand(EnqueueWriteDataToFlash);
             }
         }
         #endregion
@@ -1986,7 +1986,7 @@ namespace JalveMex.ViewModel
             ModbusFactory.GetInstance().WriteSingleRegister(SlaveAddress, 130, PulseWidth);
         }
 
-        void WriteDataToMcu1()
+        void EnqueueWriteDataToMCU()
         {
             // Writes are queued so they run on the queue thread and never interleave with the
             // polling reads on the shared Modbus connection.
@@ -2012,7 +2012,7 @@ namespace JalveMex.ViewModel
             WriteWarnTemperature();
         }
 
-        public void WriteDataToFlash1()
+        public void EnqueueWriteDataToFlash()
         {
             lock (queueCommand)
             {

@@ -1465,14 +1465,14 @@ namespace JalveMex.ViewModel
         {
             get
             {
-                return _writeDataToMCUCmd = new RelayCommand(WriteDataToMcu1);
+                return _writeDataToMCUCmd = new RelayCommand(EnqueueWriteDataToMCU);
             }
         }
 
         /// <summary>
         /// Only enqueues. The actual writes run later on the queue thread.
         /// </summary>
-        private void WriteDataToMcu1()
+        private void EnqueueWriteDataToMCU()
         {
             lock (queueCommand)
             {
@@ -1501,11 +1501,11 @@ namespace JalveMex.ViewModel
         {
             get
             {
-                return _writeDataToFlashCmd = new RelayCommand(WriteDataToFlash1);
+                return _writeDataToFlashCmd = new RelayCommand(EnqueueWriteDataToFlash);
             }
         }
 
-        public void WriteDataToFlash1()
+        public void EnqueueWriteDataToFlash()
         {
             lock (queueCommand)
             {
