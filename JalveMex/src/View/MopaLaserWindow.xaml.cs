@@ -60,8 +60,7 @@ namespace JalveMex.View
             }
             if (!string.IsNullOrEmpty(strFile))
             {
-                object ob = Application.LoadComponent(new Uri("/DalriRex;component" + strFile, UriKind.Relative));
-                this.loadDevParas.Content = ob;
+                this.loadDevParas.Content = Application.LoadComponent(new Uri("/DalriRex;component" + strFile, UriKind.Relative));
             }
         }
         private void Window_MouseMove(object sender, MouseEventArgs e)

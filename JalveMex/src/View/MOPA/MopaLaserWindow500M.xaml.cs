@@ -51,9 +51,8 @@ namespace JalveMex.View.MOPA
 
             if (!string.IsNullOrEmpty(uriOfUserControl))
             {
-                object pptControl = Application.LoadComponent(new Uri($"/DalriRex;component{uriOfUserControl}",
+                loadDevParas.Content = Application.LoadComponent(new Uri($"/DalriRex;component{uriOfUserControl}",
                                                                   UriKind.Relative));
-                loadDevParas.Content = pptControl;
             }
         }
 

@@ -63,8 +63,7 @@ namespace JalveMex.View.Semiconductor
 
             if (!string.IsNullOrEmpty(uiName))
             {
-                object win = Application.LoadComponent(new Uri(@"/DalriRex;component" + uiName, UriKind.Relative));
-                loadDevParas.Content = win;
+                loadDevParas.Content = Application.LoadComponent(new Uri(@"/DalriRex;component" + uiName, UriKind.Relative));
             }
 
 

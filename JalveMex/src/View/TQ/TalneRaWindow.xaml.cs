@@ -82,8 +82,7 @@ namespace JalveMex.View.TQ
             {
                 // Pack URI into the DalriRex assembly. The path must match the XAML's build
                 // location, or LoadComponent throws.
-                object win = Application.LoadComponent(new Uri(@"/DalriRex;component" + uiName, UriKind.Relative));
-                loadDevParas.Content = win;
+                loadDevParas.Content = Application.LoadComponent(new Uri(@"/DalriRex;component" + uiName, UriKind.Relative));
             }
         }
 
